@@ -19,7 +19,6 @@ namespace BackupSettingsPlugin
   using TvLibrary.Log;
   using TvLibrary.Channels;
   using TvLibrary.Interfaces;
-  using TvLibrary.Implementations;
 
   /// <summary>
   /// This class is used by the backup/restore functions
@@ -174,6 +173,7 @@ try
                     {
                         pluginversionBS = "0.0.0.1";
                     }
+                    BackupTvServerVersion = GetNodeAttribute(node, "tvServerVersion", BackupTvServerVersion);
 
                     actualpluginversion = detectplugin("BackupSettings");
                  
@@ -2069,6 +2069,7 @@ foreach (XmlNode card in cardids)
                 } 
          
         textoutput(settingscount.ToString() + " settings imported");
+        progressbar(2, ref PB_Import, 16);
         
     }
 

@@ -1,14 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml;
 using System.Windows.Forms;
 using Gentle.Framework;
-using TvControl;
 using TvDatabase;
 using TvEngine;
 using DirectShowLib;
 using TvLibrary.Log;
 using TvLibrary.Interfaces;
 using System.Xml.Serialization;
+using SetupTv;
 namespace BackupSettingsPlugin
 {
 	partial class BackupSettingsExportImport
@@ -621,5 +623,187 @@ namespace BackupSettingsPlugin
 			return true;
 		}
 
+		// set by the setup section
+		public bool DEBUG = false;
+		public bool duplicateinteractive = false;
+
+		// import filters
+		public bool server = false;
+		public bool channels = false;
+		public bool channelcardmappings = false;
+		public bool tvgroups = false;
+		public bool radiogroups = false;
+		public bool schedules = false;
+		public bool epg = false;
+		public bool recordings = false;
+		public bool general_settings = false;
+		public bool clickfinder = false;
+
+		// delete before importing
+		public bool delete_channels = false;
+		public bool delete_tvgroups = false;
+		public bool delete_radiogroups = false;
+		public bool delete_schedules = false;
+		public bool delete_recordings = false;
+
+		// handed in by the setup section; null means no progress is shown
+		public ProgressBar exportprogressBar = null;
+
+		// progress steps of the import sections 3 to 17, in percent of the bar
+		public int[] PB_Import = new int[] { 0, 0, 0, 5, 5, 5, 5, 5, 10, 25, 0, 5, 5, 5, 5, 5, 5, 5 };
+
+		// card group maps and TV movie mappings queued by the import for a later step
+		public string POSTIMPORT = "";
+
+		// from the TV server: its data folder and version
+		public string TV_USER_FOLDER = "";
+		public string ActualTvServerVersion = "";
+
+		// the TV server version that wrote the backup
+		public string BackupTvServerVersion = "";
+
+		/// <summary>
+		/// Gets every line the jobs write, with its <RED> or <YELLOW> marker.
+		/// </summary>
+		public event Action<string> TextOutputEvent;
+
+		public void textoutput(string line)
+		{
+			if (TextOutputEvent != null)
+				TextOutputEvent(line);
+		}
+
+		public DialogResult myMessageBox(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultbutton)
+		{
+			return MessageBox.Show(text, caption, buttons, icon, defaultbutton);
+		}
+
+		public string GetNodeAttribute(XmlNode node, string attribute, string defaultvalue)
+		{
+			XmlAttribute nodeattribute = node.Attributes[attribute];
+			if (nodeattribute == null)
+				return defaultvalue;
+			return nodeattribute.Value;
+		}
+
+		public Channel mygetChannelbyName(string displayName)
+		{
+			foreach (Channel channel in Channel.ListAll())
+			{
+				if (channel.DisplayName == displayName)
+					return channel;
+			}
+			return null;
+		}
+
+		public Server mygetServerbyName(string hostName)
+		{
+			foreach (Server server in Server.ListAll())
+			{
+				if (server.HostName == hostName)
+					return server;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Returns 0 for equal versions, 1 when version1 is newer, 2 when it is older, and -1 when a
+		/// version cannot be read. Missing parts count as 0.
+		/// </summary>
+		public int CompareVersions(string version1, string version2)
+		{
+			try
+			{
+				string[] parts1 = version1.Split('.');
+				string[] parts2 = version2.Split('.');
+				for (int i = 0; i < Math.Max(parts1.Length, parts2.Length); i++)
+				{
+					int part1 = (i < parts1.Length) ? Convert.ToInt32(parts1[i]) : 0;
+					int part2 = (i < parts2.Length) ? Convert.ToInt32(parts2[i]) : 0;
+					if (part1 > part2)
+						return 1;
+					if (part1 < part2)
+						return 2;
+				}
+				return 0;
+			}
+			catch
+			{
+				return -1;
+			}
+		}
+
+		public void checkfilepath(string folder, string description)
+		{
+			if (Directory.Exists(folder) == false)
+			{
+				textoutput("<RED>Warning: folder " + folder + " for " + description + " does not exist");
+			}
+		}
+
+		/// <summary>
+		/// Returns the version of the TV server plugin with this name, or NOT_FOUND.
+		/// </summary>
+		public string detectplugin(string pluginname)
+		{
+			PluginLoader loader = new PluginLoader();
+			loader.Load();
+			foreach (ITvServerPlugin plugin in loader.Plugins)
+			{
+				if (plugin.Name == pluginname)
+					return plugin.Version;
+			}
+			return "NOT_FOUND";
+		}
+
+		public bool plugincheck()
+		{
+			if (detectplugin("BackupSettings") == "NOT_FOUND")
+			{
+				textoutput("<RED>BackupSettings plugin is not installed in the TV server plugin folder - aborting import");
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// action 1 starts the import section, action 2 ends it and moves the bar on by its step.
+		/// </summary>
+		public void progressbar(int action, ref int[] steps, int section)
+		{
+			if (exportprogressBar == null)
+				return;
+			if (action == 2)
+			{
+				exportprogressBar.Value = Math.Min(exportprogressBar.Maximum, exportprogressBar.Value + steps[section]);
+			}
+			exportprogressBar.Update();
+		}
+
+		/// <summary>
+		/// Writes the node's attribute into the TV server setting of that name at once. The attribute
+		/// name encodes spaces and plus signs. Without the attribute the default is written, and the
+		/// default BACKUPSETTINGS_NOTFOUND leaves the setting alone.
+		/// </summary>
+		public void PostImport(XmlDocument doc, XmlNode node, string settingname)
+		{
+			PostImport(doc, node, settingname, "BACKUPSETTINGS_NOTFOUND");
+		}
+
+		public void PostImport(XmlDocument doc, XmlNode node, string settingname, string defaultvalue)
+		{
+			string attribute = settingname.Replace(" ", "__SPACE__").Replace("+", "__PLUS__");
+			string value = GetNodeAttribute(node, attribute, defaultvalue);
+			if (value == "BACKUPSETTINGS_NOTFOUND")
+				return;
+			TvBusinessLayer layer = new TvBusinessLayer();
+			Setting setting = layer.GetSetting(settingname, value);
+			setting.Value = value;
+			setting.Persist();
+			if (DEBUG)
+			{
+				textoutput("Setting " + settingname + " = " + value);
+			}
+		}
 	}
 }
