@@ -20,7 +20,7 @@ namespace BackupSettingsPlugin
 
 		public SectionSettings Setup
 		{
-			get { return new SectionSettings(); }
+			get { return new BackupSettingsSetup(); }
 		}
 	}
 }

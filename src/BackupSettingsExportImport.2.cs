@@ -1696,6 +1696,7 @@ foreach (XmlNode card in cardids)
 
                 // Start times are compared with the local clock at import time. A backup restored
                 // later therefore brings fewer guide entries.
+                // Old programs are not stored, but programcount above already counts them as imported.
                 if (startTime.CompareTo(DateTime.Now) > 0)  // only import future programs
                 {
                     DateTime endTime        = DateTime.ParseExact(node.Attributes["EndTime"].Value, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
@@ -1721,10 +1722,6 @@ foreach (XmlNode card in cardids)
 
                     //Make this change permanent in database
                     newprogram.Persist();
-                }
-                else
-                {
-                    programcount++; // old programs will be count as imported
                 }
         
              }

@@ -805,5 +805,58 @@ namespace BackupSettingsPlugin
 				textoutput("Setting " + settingname + " = " + value);
 			}
 		}
+		/// <summary>
+		/// The later step of a successful import: stores the card group maps and TV movie mappings
+		/// queued in POSTIMPORT, then clears it. The import re-created the hybrid groups under new
+		/// ids, so a card group map goes to the group of its name, and to the queued id only when no
+		/// group has that name.
+		/// </summary>
+		public void ProcessPostImport()
+		{
+			int cardgroupmapcount = 0;
+			int tvmoviecount = 0;
+			foreach (string line in POSTIMPORT.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				string[] item = line.Split('\t');
+				try
+				{
+					if (item[0] == "CARDGROUPMAP" && item.Length == 4)
+					{
+						int idcardgroup = Convert.ToInt32(item[2]);
+						foreach (CardGroup cardgroup in CardGroup.ListAll())
+						{
+							if (cardgroup.Name == item[3])
+							{
+								idcardgroup = cardgroup.IdCardGroup;
+								break;
+							}
+						}
+						CardGroupMap newcardgroupmap = new CardGroupMap(Convert.ToInt32(item[1]), idcardgroup);
+						newcardgroupmap.Persist();
+						cardgroupmapcount++;
+					}
+					else if (item[0] == "TVMOVIE" && item.Length == 5)
+					{
+						TvMovieMapping newmapping = new TvMovieMapping(Convert.ToInt32(item[1]), item[2], item[3], item[4]);
+						newmapping.Persist();
+						tvmoviecount++;
+					}
+					else
+					{
+						textoutput("<RED>Unknown post import entry " + line + " - skipped");
+					}
+				}
+				catch (Exception exc)
+				{
+					textoutput("<RED>Post import entry " + line + " could not be applied - skipped");
+					if (DEBUG)
+					{
+						textoutput("<RED>Exception message is " + exc.Message);
+					}
+				}
+			}
+			POSTIMPORT = "";
+			textoutput(cardgroupmapcount + " hybrid card group mappings and " + tvmoviecount + " TV movie mappings imported");
+		}
 	}
 }
