@@ -650,7 +650,7 @@ namespace BackupSettingsPlugin
 		public ProgressBar exportprogressBar = null;
 
 		// progress steps of the import sections 3 to 17, in percent of the bar
-		public int[] PB_Import = new int[] { 0, 0, 0, 5, 5, 5, 5, 5, 10, 25, 0, 5, 5, 5, 5, 5, 5, 5 };
+		public int[] PB_Import = new int[] { 0, 0, 0, 5, 5, 5, 5, 5, 10, 30, 0, 5, 5, 5, 5, 5, 5, 5 };
 
 		// card group maps and TV movie mappings queued by the import for a later step
 		public string POSTIMPORT = "";
