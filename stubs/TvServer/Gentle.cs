@@ -44,11 +44,17 @@ namespace Gentle.Framework
       return tables[type];
     }
 
-    internal static int NextId(Type type)
+    /// <summary>The last id given out for a type, 0 before the first.</summary>
+    static int LastIdOf(Type type)
     {
       int last;
       lastIds.TryGetValue(type, out last);
-      return lastIds[type] = last + 1;
+      return last;
+    }
+
+    internal static int NextId(Type type)
+    {
+      return lastIds[type] = LastIdOf(type) + 1;
     }
 
     /// <summary>All rows of a type, in id order.</summary>
@@ -72,12 +78,12 @@ namespace Gentle.Framework
       foreach (Persistent row in data.Rows)
       {
         Table(row.GetType()).Add(row);
-        lastIds[row.GetType()] = Math.Max(row.Key, lastIds.ContainsKey(row.GetType()) ? lastIds[row.GetType()] : 0);
+        lastIds[row.GetType()] = Math.Max(row.Key, LastIdOf(row.GetType()));
       }
       foreach (LastId last in data.LastIds)
       {
         Type type = typeof(Channel).Assembly.GetType(typeof(Channel).Namespace + "." + last.Table);
-        lastIds[type] = Math.Max(last.Value, lastIds.ContainsKey(type) ? lastIds[type] : 0);
+        lastIds[type] = Math.Max(last.Value, LastIdOf(type));
       }
     }
 
