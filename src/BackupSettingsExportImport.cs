@@ -262,7 +262,8 @@ namespace BackupSettingsPlugin
 					k = j + 1;
 					for (; k < channellist.Count; k++)
 					{
-						if (channels[j].Name == channels[k].Name && channels[j].DisplayName == channels[k].DisplayName)
+						// A deleted copy is set to null, so that later passes skip it.
+						if (channels[j] != null && channels[k] != null && channels[j].Name == channels[k].Name && channels[j].DisplayName == channels[k].DisplayName)
 						{
 							//check for details
 							bool channelsequal      = comparechannels(channels[j], channels[k]);
@@ -281,6 +282,7 @@ namespace BackupSettingsPlugin
 										case DialogResult.Yes:
 											textoutput("Deleting duplicate channel " + channels[k].DisplayName);
 											channels[k].Delete();
+											channels[k] = null;
 											break;
 										case DialogResult.No:
 											textoutput("Channel " + channels[k].DisplayName + " not deleted");
@@ -294,6 +296,7 @@ namespace BackupSettingsPlugin
 								{
 									textoutput("Deleting duplicate channel " + channels[k].DisplayName);
 									channels[k].Delete();
+									channels[k] = null;
 								}
 							}
 							else

@@ -35,6 +35,7 @@ namespace BackupSettings.Tests
     {
       AddChannel("Film", 1);
       AddChannel("Film", 1);
+      AddChannel("Film", 1);
       AddChannel("News", 1);
       AddChannel("News", 2);
       AddChannel("News", 3);
@@ -43,6 +44,7 @@ namespace BackupSettings.Tests
 
       Assert.Equal(new[] { "Film", "News", "News_2", "News_3" }, DisplayNames());
       Assert.Single(TuningDetail.ListAll(), t => t.Name == "Film");
+      Assert.Equal(2, lines.Count(l => l == "Deleting duplicate channel Film"));
       Assert.Equal("Duplicate channel processing completed", lines.Last());
       Assert.Single(dialogs);
     }
