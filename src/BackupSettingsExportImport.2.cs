@@ -1600,10 +1600,12 @@ foreach (XmlNode card in cardids)
                 try
                 {
                     savedcardid = int.Parse(node.Attributes["RecommendedCard"].Value);
+                    // the backup card id names an import slot, as for the channel maps
+                    int savedslot = Array.IndexOf(importCARDID, savedcardid, 1);
 
-                    if (CARDFOUND[savedcardid] == true)
+                    if (savedslot > 0 && CARDFOUND[savedslot] == true)
                     {
-                        schedule.RecommendedCard = CARDPOS[savedcardid];
+                        schedule.RecommendedCard = exportCARDID[CARDPOS[savedslot]].IdCard;
                     }
                 }
                     catch {} // ignoring lookup - waiting for resolution in 1.0.0.3 
