@@ -438,10 +438,10 @@ try
         }
 
         string cardname = cardids[counter - 1].Attributes["Name"].Value;
-        string card_name = cardids[counter - 1].Attributes["DevicePath"].Value;
+        string devicepath = cardids[counter - 1].Attributes["DevicePath"].Value;
 
         if (importCARDID[counter] == exportCARDID[counter].IdCard && cardname == exportCARDID[counter].Name &&
-             card_name == exportCARDID[counter].DevicePath && CARDMATCHED[counter] == false &&
+             devicepath == exportCARDID[counter].DevicePath && CARDMATCHED[counter] == false &&
              CARDFOUND[counter] == false)
         {
             if (DEBUG)
@@ -463,16 +463,15 @@ try
             break;
         }
 
-        string impCard = cardids[counter - 1].Attributes["Name"].Value;
-        string device = cardids[counter - 1].Attributes["DevicePath"].Value;
+        string cardname = cardids[counter - 1].Attributes["Name"].Value;
 
-        if (importCARDID[counter] == exportCARDID[counter].IdCard && impCard == exportCARDID[counter].Name &&
+        if (importCARDID[counter] == exportCARDID[counter].IdCard && cardname == exportCARDID[counter].Name &&
             CARDMATCHED[counter] == false && CARDFOUND[counter] == false)
         {
             if (DEBUG)
             {
                 textoutput("Card id " + exportCARDID[counter].IdCard + " maped to .xml id " + importCARDID[counter] +
-                " name " + impCard + " (matched id, name)");
+                " name " + cardname + " (matched id, name)");
             }
             CARDPOS[counter] = counter;
             CARDMATCHED[counter] = true;
@@ -505,18 +504,18 @@ try
                              return false;
         }
 
-            string net_name = card.Attributes["Name"].Value;
+            string cardname = card.Attributes["Name"].Value;
             string device = card.Attributes["DevicePath"].Value;
 
 
         for (int counter1 = 1; counter1 <= cardlist.Count; counter1++)
         {
-            if (net_name == exportCARDID[counter1].Name && device == exportCARDID[counter1].DevicePath &&
+            if (cardname == exportCARDID[counter1].Name && device == exportCARDID[counter1].DevicePath &&
                  CARDMATCHED[counter1] == false && CARDFOUND[ID_Card_CNT] == false)
             {
                 if (DEBUG)
                 {
-                    textoutput("Card id " + exportCARDID[counter1].IdCard + " maped to .xml id " + impCardIdRef + " name " + net_name + " \n(matched name, devicepath)");
+                    textoutput("Card id " + exportCARDID[counter1].IdCard + " maped to .xml id " + impCardIdRef + " name " + cardname + " \n(matched name, devicepath)");
                 }
                 CARDPOS[ID_Card_CNT] = counter1;
                 CARDMATCHED[counter1] = true;
@@ -547,18 +546,17 @@ foreach (XmlNode card in cardids)
         return false;
     }
 
-    string net_name = card.Attributes["Name"].Value;
-    string device = card.Attributes["DevicePath"].Value;
+    string cardname = card.Attributes["Name"].Value;
 
     for (counter = 1; counter <= cardlist.Count; counter++)
     {
-        if (net_name == exportCARDID[counter].Name &&
+        if (cardname == exportCARDID[counter].Name &&
             CARDMATCHED[counter] == false && CARDFOUND[ID_Card_CNT] == false)
         {
             if (DEBUG)
             {
                 textoutput("Card id " + exportCARDID[counter].IdCard + " maped to .xml id " + impCardIdRef +
-                    " name " + net_name + " \n(matched name)");
+                    " name " + cardname + " \n(matched name)");
             }
 
             CARDPOS[ID_Card_CNT] = counter;
@@ -590,7 +588,7 @@ foreach (XmlNode card in cardids)
 
 
     
- int countino = 0;
+ int cardcount = 0;
     
   foreach (XmlNode card in cardids)
   {
@@ -626,7 +624,7 @@ foreach (XmlNode card in cardids)
 
             newcard = exportCARDID[CARDPOS[ID_Card_CNT]];
 
-            countino++;
+            cardcount++;
 
             if (newcard.Name != card.Attributes["Name"].Value) 
             {
@@ -723,7 +721,7 @@ foreach (XmlNode card in cardids)
 
     } 
     // This counts backup cards whose settings were applied to a local card.
-    textoutput(countino + " Card settings imported");
+    textoutput(cardcount + " Card settings imported");
 
         // end of card import
         // continue with server_ok
@@ -736,8 +734,6 @@ foreach (XmlNode card in cardids)
 
        textoutput("Importing DiSEqC motor settings");
  
-        int DOMpozitionster = 0;
-
         XmlNodeList nodeList1 = xmlfile.SelectNodes("/tvserver/DiSEqCmotors/motor");
         int motorcount = 0;
         foreach (XmlNode node in nodeList1)
@@ -787,13 +783,10 @@ foreach (XmlNode card in cardids)
                                      return false;
                 }
 
-                                // From here on, the motor's card is addressed by import slot.
-                                // Motors on unmatched backup cards are passed over without a
-                                // message but are still included in motorcount.
-                                DOMpozitionster = ID_Card_CNT;
-
-
-                if (CARDFOUND[DOMpozitionster] == true)
+                // From here on, the motor's card is addressed by import slot.
+                // Motors on unmatched backup cards are passed over without a
+                // message but are still included in motorcount.
+                if (CARDFOUND[ID_Card_CNT] == true)
                 {
                     
 
@@ -878,7 +871,7 @@ foreach (XmlNode card in cardids)
 
                     // The motor is keyed on the local card id from CARDPOS, so motors follow the
                     // card matching rather than the ids stored in the backup.
-                    int cardID = exportCARDID[CARDPOS[DOMpozitionster]].IdCard;
+                    int cardID = exportCARDID[CARDPOS[ID_Card_CNT]].IdCard;
                     int position = Convert.ToInt32(node.Attributes["Position"].Value);
                     DiSEqCMotor mymotor = null;
                     IList<DiSEqCMotor> motorlist = DiSEqCMotor.ListAll();
@@ -1037,14 +1030,12 @@ foreach (XmlNode card in cardids)
                 return false;
             }
 
-            int DOMpos = ID_Card_CNT; // card id position
-
             string hgrpname = node.Attributes["HybridGroupName"].Value;
 
-            if (CARDFOUND[DOMpos] == true)
+            if (CARDFOUND[ID_Card_CNT] == true)
             {
 
-                int newidcard = (exportCARDID[CARDPOS[DOMpos]].IdCard);
+                int newidcard = exportCARDID[CARDPOS[ID_Card_CNT]].IdCard;
 
                 try
                 {
@@ -1885,7 +1876,7 @@ foreach (XmlNode card in cardids)
         foreach (XmlNode node in nodeList8)
         {
             int idGroup = int.Parse(node.Attributes["IdGroup"].Value);
-            string groupLabel = node.Attributes["GroupName"].Value;
+            string groupName = node.Attributes["GroupName"].Value;
 
             try
             {
@@ -1893,15 +1884,14 @@ foreach (XmlNode card in cardids)
 
                 int mapcount = 0;
 
-                string GroupName = node.Attributes["GroupName"].Value;
                 int groupSortOrder = int.Parse(node.Attributes["SortOrder"].Value);
 
                 // An existing group with this name is reused rather than created a second time.
-                ChannelGroup group = layer.GetGroupByName(GroupName, groupSortOrder);
+                ChannelGroup group = layer.GetGroupByName(groupName, groupSortOrder);
 
                 if (group == null)
                 {
-                    group = new ChannelGroup(GroupName, groupSortOrder);
+                    group = new ChannelGroup(groupName, groupSortOrder);
                 }
 
                 group.Persist();
@@ -1928,19 +1918,19 @@ foreach (XmlNode card in cardids)
                     else
                     {
                         textoutput("<YELLOW>Channel " + displayName + " (Display: " + displayName + 
-                        ") could not be assigned to group " + GroupName + " in map number " + IdMap);
+                        ") could not be assigned to group " + groupName + " in map number " + IdMap);
 
                     }
 
                   Log.Debug("End");
 
                 }
-                textoutput(mapcount + " channels assigned to group " + GroupName);
+                textoutput(mapcount + " channels assigned to group " + groupName);
             }
 
             catch (Exception exc)
             {
-             textoutput("<RED>TvChannels: Failed to add group " + idGroup + " group name " + groupLabel);
+             textoutput("<RED>TvChannels: Failed to add group " + idGroup + " group name " + groupName);
               if (DEBUG)
               {
                     textoutput("<RED>Exception message is " + exc.Message);
@@ -1965,7 +1955,7 @@ foreach (XmlNode card in cardids)
             foreach (XmlNode node in nodeList9)
             {
                 int idGroup = int.Parse(node.Attributes["IdGroup"].Value);
-                string egroupname = node.Attributes["GroupName"].Value;
+                string groupName = node.Attributes["GroupName"].Value;
 
                 try
                 {
@@ -1973,16 +1963,15 @@ foreach (XmlNode card in cardids)
 
                     int mapcount = 0;
 
-                    string GroupName = node.Attributes["GroupName"].Value;
                     int groupSortOrder = int.Parse(node.Attributes["SortOrder"].Value);
 
                     // Radio groups are looked up by name only. The sort order from the backup
                     // applies only to newly created groups.
-                    RadioChannelGroup group = layer.GetRadioChannelGroupByName(GroupName);
+                    RadioChannelGroup group = layer.GetRadioChannelGroupByName(groupName);
 
                     if (group == null)
                     {
-                        group = new RadioChannelGroup(GroupName, groupSortOrder);
+                        group = new RadioChannelGroup(groupName, groupSortOrder);
                     }
 
                     group.Persist();
@@ -2008,14 +1997,14 @@ foreach (XmlNode card in cardids)
                         else
                         {
                         textoutput("<YELLOW>Channel " + displayName + " (Display: " + displayName + 
-                        ") could not be assigned to group " + GroupName + " in map number " + IdMap);
+                        ") could not be assigned to group " + groupName + " in map number " + IdMap);
                         }
                     }
-                    textoutput(mapcount + " channels assigned to group " + GroupName);
+                    textoutput(mapcount + " channels assigned to group " + groupName);
                 }
                 catch (Exception exc)
                 {
-                    textoutput("<RED>RadioChannels: Failed to add radio group " + idGroup + " group name " + egroupname);
+                    textoutput("<RED>RadioChannels: Failed to add radio group " + idGroup + " group name " + groupName);
                     if (DEBUG)
                     {
                         textoutput("<RED>Exception message is " + exc.Message);
