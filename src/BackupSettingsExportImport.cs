@@ -24,7 +24,6 @@ namespace BackupSettingsPlugin
 		{
 			//check all channel groups for duplicate members
 			textoutput("Checking duplicate group members");
-			TvBusinessLayer layer = new TvBusinessLayer();
 			bool writemessageonce = true;
 
 			IList<ChannelGroup> channelgroups = ChannelGroup.ListAll();
@@ -171,7 +170,6 @@ namespace BackupSettingsPlugin
 		{
 			//Check duplicate channels
 			textoutput("Checking for duplicate channel names");
-			TvBusinessLayer layer = new TvBusinessLayer();
 			IList<Channel> channellist = Channel.ListAll();
 			Channel[] channels = new Channel[channellist.Count];
 			Channel h;
@@ -236,7 +234,6 @@ namespace BackupSettingsPlugin
 		public void processduplicates(bool messagebox)
 		{
 
-			TvBusinessLayer layer = new TvBusinessLayer();
 			DialogResult dresult;
 			textoutput("Processing duplicate channel names");
 			IList<Channel> channellist = Channel.ListAll();
@@ -311,7 +308,7 @@ namespace BackupSettingsPlugin
 											textoutput("Renaming duplicate channel " + channels[k].DisplayName + " to " + channels[k].DisplayName + "_" + suffix);
 											//rename
 											channels[k].DisplayName = channels[k].DisplayName + "_" + suffix;
-											((Gentle.Framework.Persistent)channels[k]).Persist();
+											channels[k].Persist();
 											suffix++;
 											break;
 										// The suffix is not increased, so the next duplicate is
@@ -329,7 +326,7 @@ namespace BackupSettingsPlugin
 									textoutput("Renaming duplicate channel " + channels[k].DisplayName + " to " + channels[k].DisplayName + "_" + suffix);
 									//rename
 									channels[k].DisplayName = channels[k].DisplayName + "_" + suffix;
-									((Gentle.Framework.Persistent)channels[k]).Persist();
+									channels[k].Persist();
 									suffix++;
 								}
 							}
